@@ -19,7 +19,6 @@ namespace InstallIIS
             try
             {
                CheckAdministrator();
-               Process p = new Process();
                String cmdPath = @"C:\Windows\System32\dism.exe";
                String cmd = "/online /get-features";
 
@@ -81,7 +80,7 @@ namespace InstallIIS
                }
                
 
-               p = Process.Start(cmdPath, cmd);
+               Process p = Process.Start(cmdPath, cmd);
                p.WaitForExit();
                p.Close();
             }
